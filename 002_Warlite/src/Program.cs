@@ -10,11 +10,11 @@ internal class Program
 	private static string?[] UserInput()
 	{
 		Console.Write("> ");
-		var input = Console.ReadLine() ?? "";
-		// Split() with no arguments splits on whitespace and always returns at least one element.
-		// An empty line gives a single empty string, which matches no command and keeps the loop
-		// running.
-		return input.Split();
+		var input = Console.ReadLine();
+		// At the end of input there is no line, and no arguments end the program. Split() with no
+		// arguments splits on whitespace and always returns at least one element. An empty line
+		// gives a single empty string, which matches no command and keeps the loop running.
+		return input?.Split() ?? [];
 	}
 	/// <summary>
 	/// This default unit is what the tool edits until "new" or "load" replaces it.
@@ -291,7 +291,7 @@ internal class Program
 			case "fly":
 				// The same yes/no rule as striding is applied to the argument here.
 				var sy = !(args[2] == "0" || args[2].ToLower() == "n");
-				operation.MoveType = MoveClass.Normal;
+				operation.MoveType = sy ? MoveClass.Flying : MoveClass.Normal;
 				break;
 			case "transport":
 			case "tpt":
@@ -414,7 +414,7 @@ internal class Program
 					// against the die range.
 					if (addRange != null && addShots != null && addAccuracy != null && EnsureValueInRange(addAccuracy.Value, MIN_DIE_VALUE, MAX_DIE_VALUE))
 					{
-						operation.AddAttack(new Attack(args[2], addClass, addRange.Value, addShots.Value, addAccuracy.Value));
+						operation.AddAttack(new Attack(args[2], addClass, addShots.Value, addRange.Value, addAccuracy.Value));
 					}
 					else
 					{
@@ -598,7 +598,8 @@ internal class Program
 					if (times != null)
 					{
 						// Times is passed on as parsed, with no range check at this point.
-						Battle.SimulateBulk(times.Value, attacker, target);
+						var (wins, draws, losses) = Battle.SimulateBulk(times.Value, attacker, target);
+						Console.WriteLine($"{args[1]} vs {args[2]}: {wins} wins, {draws} draws, {losses} losses");
 					}
 				}
 			}

@@ -74,8 +74,8 @@ public static class Battle
         var numberOfTurns = 0;
         while(isMoreRounds)
         {
-            rightCondition = SimulationTurn(leftStats, leftCondition, rightStats, rightCondition, rand);
-            leftCondition = SimulationTurn(rightStats, rightCondition, leftStats, leftCondition, rand);
+            rightCondition = SimulationTurn(leftStats, ref leftCondition, rightStats, rightCondition, rand);
+            leftCondition = SimulationTurn(rightStats, ref rightCondition, leftStats, leftCondition, rand);
             isMoreRounds = leftCondition.models > 0 && rightCondition.models > 0;
             isLeftTurn = !isLeftTurn;
             numberOfTurns++;
@@ -89,15 +89,13 @@ public static class Battle
 
     /// <summary>
     /// Returns the defender's new state. A pinned attacker loses this turn to recover instead of
-    /// shooting.
+    /// shooting; its condition is passed by ref, so the caller sees the cleared pin.
     /// </summary>
-    private static UnitHealth SimulationTurn(Unit attackerStats, UnitHealth attackerCondition, Unit defenderStats, UnitHealth defenderCondition, Random rand)
+    private static UnitHealth SimulationTurn(Unit attackerStats, ref UnitHealth attackerCondition, Unit defenderStats, UnitHealth defenderCondition, Random rand)
     {
         if (attackerCondition.pinned)
         {
             attackerCondition.pinned = false;
-            // The cleared pin is made on a copy, because UnitHealth is a struct passed by value;
-            // the caller never sees it, so a pinned unit stays pinned.
             return defenderCondition;
         }
         var attack = attackerStats.BestAttack();
