@@ -27,7 +27,7 @@ public partial class NewUnitButton : Button
     {
 		// Every new type starts from these fixed default stats and is then edited in the unit
 		// editor.
-		Warlite.Unit newUnit = new Warlite.Unit("Infantry", 6, 1, 6, 4, 4, Warlite.MoveClass.Foot);
+		Warlite.Unit newUnit = new Warlite.Unit("Infantry", 6, 1, 6, 4, 4, Warlite.MoveClass.Normal);
 		UnitSummaryUI newSummary = unitSummaryTemplate.Instantiate<UnitSummaryUI>();
 		unitTypes.Add(newSummary);
 
