@@ -105,9 +105,9 @@ public partial class UnitUI : PanelContainer
         stridingUI.ButtonPressed = unit.Striding;
         transportUI.Value = unit.Transport;
 
-        // A Parry of one or less is shown as the Stealth option; only larger Parry values select
-        // the Parry option.
-        if (unit.Parry <= 1)
+        // A Parry of zero is shown as the Stealth option; any Parry above it selects the Parry
+        // option.
+        if (unit.Parry <= 0)
         {
             defenseBoostTypeUI.Selected = 0;
             defenseBoostPowerUI.Value = unit.Stealth;

@@ -65,8 +65,8 @@ public partial class WeaponUI : PanelContainer
             damageBoostPowerUI.Value = attack.Blast;
         }
 
-        // The medkit box is not filled here, so it keeps its previous state.
         sniperUI.ButtonPressed = attack.Sniper;
+        medkitUI.ButtonPressed = attack.Medkit;
     }
 
     public Attack GenerateAttack()
