@@ -105,9 +105,14 @@ public class LineEdit : Control
     }
 }
 
-/// <summary>A window in Godot; here it is shown and hidden like any item.</summary>
+/// <summary>A window in Godot, hidden until shown; here it is shown and hidden like any item.</summary>
 public class FileDialog : CanvasItem
 {
+    public FileDialog()
+    {
+        Visible = false;
+    }
+
     public event Action<string>? FileSelected;
 
     /// <summary>The user's choice of a file: the dialog closes and gives its full path.</summary>
