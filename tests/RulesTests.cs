@@ -109,6 +109,20 @@ public class RulesTests
     }
 
     [Fact]
+    public void ASideWipedOutInTheFifthRoundLoses()
+    {
+        // The gun takes at most one of the five models a round, so the squad can only fall in
+        // round five, which happens in about 16% of duels.
+        var gunner = new Unit("Gunner", 1, 10, 6, 2, 2, MoveClass.Normal);
+        gunner.AddAttack(new Attack("Gun", 'S', 1, 12, 2));
+        var squad = new Unit("Squad", 5, 1, 6, 6, 2, MoveClass.Normal);
+
+        var (gunnerWins, _, _) = Battle.SimulateBulk(10000, gunner, squad);
+
+        Assert.InRange(gunnerWins, 1000, 10000);
+    }
+
+    [Fact]
     public void APinnedUnitShootsAgainAfterItsLostTurn()
     {
         // The scary unit pins the pair after its first loss most of the time; the pair wins only

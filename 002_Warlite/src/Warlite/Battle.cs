@@ -79,7 +79,7 @@ public static class Battle
             isMoreRounds = leftCondition.models > 0 && rightCondition.models > 0;
             isLeftTurn = !isLeftTurn;
             numberOfTurns++;
-            if (numberOfTurns >= 5)
+            if (isMoreRounds && numberOfTurns >= 5)
                 return SimulationResult.Draw;
         }
         return leftCondition.models > 0
