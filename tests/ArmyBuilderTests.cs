@@ -67,6 +67,8 @@ public class ArmyBuilderTests
         Assert.Equal("98", Act("Army/0/Cost"));
         Assert.Equal("9.8", Act("Army/0/PerModel"));
         Assert.Equal("2 units @ 196 pts", Act("ArmyCost"));
+        Act("Army/0/Cost type x");
+        Assert.Equal("2 units @ 0 pts", Act("ArmyCost"));
     }
 
     [Fact]

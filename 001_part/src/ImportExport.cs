@@ -83,7 +83,7 @@ public partial class ImportExport : Node
 	{
 		string data = File.ReadAllText(path);
 		// Any failure with the slot-list format falls through to the older dictionary format, and
-		// if that also fails, nothing more is imported.
+		// if that also fails, nothing more is imported and the error is printed.
 		try
 		{
 			List<ArmySlot>? armySlots = JsonSerializer.Deserialize<List<ArmySlot>>(data);
@@ -113,7 +113,10 @@ public partial class ImportExport : Node
 					}
 				}
 			}
-			catch { }
+			catch (System.Exception e)
+			{
+				GD.Print("Could not load " + path + ": " + e.Message);
+			}
 		}
 	}
 }

@@ -52,8 +52,10 @@ public partial class UnitSummaryUI : PanelContainer
 	public int TotalCost()
 	{
 		// Reads the cost back from the text InjectUI wrote, so it needs SetUnit or InjectUI to run
-		// first. The SpinBox value is cut toward zero, and the product can overflow int.
-		return (int)quantityUI.Value * int.Parse(costUI.Text);
+		// first; text that is not a number counts as 0. The SpinBox value is cut toward zero, and
+		// the product can overflow int.
+		int.TryParse(costUI.Text, out int cost);
+		return (int)quantityUI.Value * cost;
 	}
 
 }
