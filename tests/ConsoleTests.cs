@@ -88,10 +88,11 @@ public class ConsoleTests
     [Fact]
     public void AttackAddTakesRangeBeforeShots()
     {
-        var printed = Run("attack add Rifle S 24 2 3", "attack add Bow a 18 1 7", "attack add Axe", "attack add", "show");
+        var printed = Run("attack add Rifle S 24 2 3", "attack add Bow a 18 1 7", "attack add Axe", "attack add", "attack add Gun  24 2 3", "show");
         Assert.Contains("\tRifle (S2) 24\" 3+\n", printed);
         Assert.Contains("\tAxe (M1) 12\" 4+", printed);
-        Assert.Contains("Operation canceled: One or more invalid arguments.", printed);
+        Assert.DoesNotContain("Gun", printed);
+        Assert.Equal(2, printed.Split("Operation canceled: One or more invalid arguments.").Length - 1);
         Assert.Contains("Usage: attack add [name]. See 'help attack'", printed);
     }
 
@@ -108,7 +109,7 @@ public class ConsoleTests
             "attack set Gun acc 3", "attack set Gun pen 2", "attack set Gun dmg 2", "attack set Gun bls 4",
             "attack set Gun snp y", "attack set Gun med y", "show",
             "attack set Gun acc 7", "attack set Gun pen 5", "attack set Gun dmg 0", "attack set Gun bls 0",
-            "attack set Gun color red", "attack set Pistol acc 3", "show");
+            "attack set Gun color red", "attack set Pistol acc 3", "attack set Gun cls ", "show");
         Assert.Equal(2, printed.Split("\tGun (A3) 24\" 3+; +2 penetration, 2 deadly, 4 blast, sniper, medkit\n").Length - 1);
         Assert.DoesNotContain("Pistol (", printed);
         Assert.Contains("Supposed accuracy value 7 is not within the range [2..6].", printed);
@@ -134,8 +135,9 @@ public class ConsoleTests
     public void ExportWritesJsonAndTextThatImportReads()
     {
         var name = Path.Combine(Folder(), "army");
-        var printed = Run($"export {name}", "set parry 1", "attack set Pistol med y", "save", "new Orcs", "save", $"export {name}");
+        var printed = Run($"export {name}", "set parry 1", "attack set Pistol med y", "save", "new Orcs", "save", $"export {name}/army", $"export {name}");
         Assert.Contains("Empty Library. No action was taken.", printed);
+        Assert.Contains($"Could not find a part of the path '{name}/army.json'.", printed);
         Assert.StartsWith("(153) Infantry [6] (1 hp, 6\" move) 4+/4+; 1 parry\n\tPistol (M1) 12\" 4+; Medkit\n(", File.ReadAllText(name + ".txt"));
 
         printed = Run($"import {name}", "show all");
@@ -143,6 +145,9 @@ public class ConsoleTests
 
         File.WriteAllText(name + ".json", "null");
         Assert.Contains("Invalid Unit Library", Run($"import {name}"));
+        File.WriteAllText(name + ".json", "{");
+        printed = Run($"import {name}", $"import {name}x", "show");
+        Assert.StartsWith("> Invalid Unit Library\n> Could not find file '" + name + "x.json'.\n> (127) Infantry", printed[printed.IndexOf('>')..]);
     }
 
     [Fact]

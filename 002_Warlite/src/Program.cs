@@ -187,21 +187,29 @@ internal class Program
 			}
 			if (args.Length == 2)
 			{
-				var options = new JsonSerializerOptions { WriteIndented = true };
-				var jsonString = JsonSerializer.Serialize(library, options);
-				// The extension is appended here, so the user types the file name without it.
-				// Import appends ".json" the same way.
-				File.WriteAllText(args[1] + ".json", jsonString);
-				var sb = new StringBuilder();
-				// Keys are sorted so the text listing comes out alphabetical. The JSON keeps the
-				// dictionary's own order.
-				var keys = library.Keys.Select(x => x).Order().ToList();
-				foreach (var key in keys)
+				// A file that cannot be written is reported, and the library stays.
+				try
 				{
-					sb.Append(library[key].ToString());
-					sb.Append('\n');
+					var options = new JsonSerializerOptions { WriteIndented = true };
+					var jsonString = JsonSerializer.Serialize(library, options);
+					// The extension is appended here, so the user types the file name without it.
+					// Import appends ".json" the same way.
+					File.WriteAllText(args[1] + ".json", jsonString);
+					var sb = new StringBuilder();
+					// Keys are sorted so the text listing comes out alphabetical. The JSON keeps the
+					// dictionary's own order.
+					var keys = library.Keys.Select(x => x).Order().ToList();
+					foreach (var key in keys)
+					{
+						sb.Append(library[key].ToString());
+						sb.Append('\n');
+					}
+					File.WriteAllText(args[1] + ".txt", sb.ToString());
 				}
-				File.WriteAllText(args[1] + ".txt", sb.ToString());
+				catch (IOException e)
+				{
+					Console.WriteLine(e.Message);
+				}
 			}
 			else
 			{
@@ -211,19 +219,31 @@ internal class Program
 		case "import":
 			if (args.Length == 2)
 			{
-				// ReadAllText throws if the file does not exist; nothing here catches it.
-				var importText = File.ReadAllText(args[1] + ".json");
-				var importOptions = new JsonSerializerOptions { WriteIndented = true };
-				// Deserialize returns null when the file holds the JSON literal null. Any other
-				// valid library replaces the current one outright; the two are not merged.
-				var libraryNew = JsonSerializer.Deserialize<Dictionary<string, Unit>>(importText);
-				if (libraryNew == null)
+				// A file that cannot be read or holds no valid JSON is reported, and the current
+				// library stays.
+				try
+				{
+					var importText = File.ReadAllText(args[1] + ".json");
+					var importOptions = new JsonSerializerOptions { WriteIndented = true };
+					// Deserialize returns null when the file holds the JSON literal null. Any other
+					// valid library replaces the current one outright; the two are not merged.
+					var libraryNew = JsonSerializer.Deserialize<Dictionary<string, Unit>>(importText);
+					if (libraryNew == null)
+					{
+						Console.WriteLine("Invalid Unit Library");
+					}
+					else
+					{
+						library = libraryNew;
+					}
+				}
+				catch (IOException e)
+				{
+					Console.WriteLine(e.Message);
+				}
+				catch (JsonException)
 				{
 					Console.WriteLine("Invalid Unit Library");
-				}
-				else
-				{
-					library = libraryNew;
 				}
 			}
 			else
@@ -405,16 +425,16 @@ internal class Program
 				else if (args.Length == 7)
 				{
 					// Only the first character of the class argument is kept, upper-cased, so
-					// "standard" and "s" both become 'S'.
-					var addClass = char.ToUpper(args[3][0]);
+					// "standard" and "s" both become 'S'; an empty one cancels the add.
+					char? addClass = args[3].Length > 0 ? char.ToUpper(args[3][0]) : null;
 					var addRange = ParseNumberOrAlertUser(args[4]);
 					var addShots = ParseNumberOrAlertUser(args[5]);
 					var addAccuracy = ParseNumberOrAlertUser(args[6]);
 					// Range and shots are only parsed here; accuracy is the one value checked
 					// against the die range.
-					if (addRange != null && addShots != null && addAccuracy != null && EnsureValueInRange(addAccuracy.Value, MIN_DIE_VALUE, MAX_DIE_VALUE))
+					if (addClass != null && addRange != null && addShots != null && addAccuracy != null && EnsureValueInRange(addAccuracy.Value, MIN_DIE_VALUE, MAX_DIE_VALUE))
 					{
-						operation.AddAttack(new Attack(args[2], addClass, addShots.Value, addRange.Value, addAccuracy.Value));
+						operation.AddAttack(new Attack(args[2], addClass.Value, addShots.Value, addRange.Value, addAccuracy.Value));
 					}
 					else
 					{
@@ -460,7 +480,7 @@ internal class Program
 							break;
 						case "class":
 						case "cls":
-							char? newClass = char.ToUpper(targetVar[0]);
+							char? newClass = targetVar.Length > 0 ? char.ToUpper(targetVar[0]) : null;
 							if (newClass != null)
 							{
 								atk2.WeaponClass = newClass.Value;
@@ -590,8 +610,7 @@ internal class Program
 			{
 				if (args.Length == 4)
 				{
-					// An unknown unit name throws KeyNotFoundException. The empty catch swallows
-					// it, so the command prints nothing.
+					// An unknown unit name throws KeyNotFoundException, and its message is printed.
 					var attacker = library[args[1]];
 					var target = library[args[2]];
 					var times = ParseNumberOrAlertUser(args[3]);
@@ -603,7 +622,10 @@ internal class Program
 					}
 				}
 			}
-			catch { }
+			catch (Exception e)
+			{
+				Console.WriteLine(e.Message);
+			}
 			break;
 		}
 		return true;
