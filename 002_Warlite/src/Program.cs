@@ -19,7 +19,7 @@ internal class Program
 	/// <summary>
 	/// This default unit is what the tool edits until "new" or "load" replaces it.
 	/// </summary>
-	private static Unit operation = new Unit("Infantry", 6, 1, 6, 4, 4, MoveClass.Normal);
+	private static Unit currentUnit = new Unit("Infantry", 6, 1, 6, DEFAULT_DIE_VALUE, DEFAULT_DIE_VALUE, MoveClass.Normal);
 	private static Dictionary<string, Unit> library = new Dictionary<string, Unit>();
 	private static bool CommandProcess()
 	{
@@ -113,8 +113,8 @@ internal class Program
 		case "save":
 			// The library entry is keyed by the unit's current name. Saving under a name already
 			// present overwrites that entry.
-			library[operation.Name] = operation;
-			operation.MakeAttacksUnique();
+			library[currentUnit.Name] = currentUnit;
+			currentUnit.MakeAttacksUnique();
 			break;
 		case "new":
 			var newName = "Infantry";
@@ -123,7 +123,7 @@ internal class Program
 			if (args.Length == 2)
 			{
 				newName = args[1];
-				operation = new Unit(newName, 6, 1, 6, DEFAULT_DIE_VALUE, DEFAULT_DIE_VALUE, MoveClass.Normal);
+				currentUnit = new Unit(newName, 6, 1, 6, DEFAULT_DIE_VALUE, DEFAULT_DIE_VALUE, MoveClass.Normal);
 			}
 			if (args.Length == 7)
 			{
@@ -137,7 +137,7 @@ internal class Program
 				// unit is replaced only if all five numbers parse and pass these checks.
 				if (nm != null && nh != null && nmv != null && nd != null && nmr != null && EnsureValueInRange(nm.Value, 1, 999) && EnsureValueInRange(nmv.Value, 0, 999) && EnsureValueInRange(nd.Value, MIN_DIE_VALUE, MAX_DIE_VALUE) && EnsureValueInRange(nmr.Value, MIN_DIE_VALUE, MAX_DIE_VALUE))
 				{
-					operation = new Unit(newName, nm.Value, nh.Value, nmv.Value, nd.Value, nmr.Value, MoveClass.Normal);
+					currentUnit = new Unit(newName, nm.Value, nh.Value, nmv.Value, nd.Value, nmr.Value, MoveClass.Normal);
 				}
 			}
 			break;
@@ -166,8 +166,8 @@ internal class Program
 				if (library.ContainsKey(loadn))
 				{
 					// The loaded unit is taken straight from the library entry with that name.
-					operation = library[loadn];
-					operation.MakeAttacksUnique();
+					currentUnit = library[loadn];
+					currentUnit.MakeAttacksUnique();
 				}
 				else
 				{
@@ -198,7 +198,7 @@ internal class Program
 					var sb = new StringBuilder();
 					// Keys are sorted so the text listing comes out alphabetical. The JSON keeps the
 					// dictionary's own order.
-					var keys = library.Keys.Select(x => x).Order().ToList();
+					var keys = library.Keys.Order().ToList();
 					foreach (var key in keys)
 					{
 						sb.Append(library[key].ToString());
@@ -256,14 +256,14 @@ internal class Program
 			switch (args[1])
 			{
 			case "name":
-				operation.Name = args[2];
+				currentUnit.Name = args[2];
 				break;
 			case "models":
 			case "mdl":
 				var smd = ParseNumberOrAlertUser(args[2]);
 				if (smd != null)
 				{
-					operation.Models = smd.Value;
+					currentUnit.Models = smd.Value;
 				}
 				break;
 			case "health":
@@ -271,7 +271,7 @@ internal class Program
 				var sh = ParseNumberOrAlertUser(args[2]);
 				if (sh != null)
 				{
-					operation.Health = sh.Value;
+					currentUnit.Health = sh.Value;
 				}
 				break;
 			case "move":
@@ -279,7 +279,7 @@ internal class Program
 				var smv = ParseNumberOrAlertUser(args[2]);
 				if (smv != null)
 				{
-					operation.Move = smv.Value;
+					currentUnit.Move = smv.Value;
 				}
 				break;
 			case "defense":
@@ -287,7 +287,7 @@ internal class Program
 				var sd = ParseNumberOrAlertUser(args[2]);
 				if (sd != null)
 				{
-					if (EnsureValueInRange(sd.Value, MIN_DIE_VALUE, MAX_DIE_VALUE)) operation.Defense = sd.Value;
+					if (EnsureValueInRange(sd.Value, MIN_DIE_VALUE, MAX_DIE_VALUE)) currentUnit.Defense = sd.Value;
 					else Console.WriteLine($"Supposed defense value {sd} is not within the range [{MIN_DIE_VALUE}..{MAX_DIE_VALUE}].");
 				}
 				break;
@@ -296,7 +296,7 @@ internal class Program
 				var smr = ParseNumberOrAlertUser(args[2]);
 				if (smr != null)
 				{
-					if (EnsureValueInRange(smr.Value, MIN_DIE_VALUE, MAX_DIE_VALUE)) operation.Morale = smr.Value;
+					if (EnsureValueInRange(smr.Value, MIN_DIE_VALUE, MAX_DIE_VALUE)) currentUnit.Morale = smr.Value;
 					else Console.WriteLine($"Supposed defense value {smr} is not within the range [{MIN_DIE_VALUE}..{MAX_DIE_VALUE}].");
 				}
 				break;
@@ -304,14 +304,13 @@ internal class Program
 			case "str":
 				// Only "0", "n" or "N" mean no; any other value, including a typo, turns the flag
 				// on.
-				var sst = args[2] != "0" && args[2].ToLower() != "n";
-				operation.Striding = sst;
+				currentUnit.Striding = args[2] != "0" && args[2].ToLower() != "n";
 				break;
 			case "flying":
 			case "fly":
 				// The same yes/no rule as striding is applied to the argument here.
 				var sy = !(args[2] == "0" || args[2].ToLower() == "n");
-				operation.MoveType = sy ? MoveClass.Flying : MoveClass.Normal;
+				currentUnit.MoveType = sy ? MoveClass.Flying : MoveClass.Normal;
 				break;
 			case "transport":
 			case "tpt":
@@ -320,7 +319,7 @@ internal class Program
 				{
 					if (EnsureValueInRange(stpt.Value, 0, 999))
 					{
-						operation.Transport = stpt.Value;
+						currentUnit.Transport = stpt.Value;
 					}
 					else Console.WriteLine($"Supposed transport value {stpt} is not within the range [{0}..{999}].");
 				}
@@ -332,7 +331,7 @@ internal class Program
 				{
 					if (EnsureValueInRange(sstl.Value, MIN_MOD_VALUE, MAX_MOD_VALUE))
 					{
-						operation.Stealth = sstl.Value;
+						currentUnit.Stealth = sstl.Value;
 					}
 					else Console.WriteLine($"Supposed defense value {sstl} is not within the range [{MIN_MOD_VALUE}..{MAX_MOD_VALUE}].");
 				}
@@ -344,7 +343,7 @@ internal class Program
 				{
 					if (EnsureValueInRange(spr.Value, MIN_MOD_VALUE, MAX_MOD_VALUE))
 					{
-						operation.Parry = spr.Value;
+						currentUnit.Parry = spr.Value;
 					}
 					else Console.WriteLine($"Supposed defense value {spr} is not within the range [{MIN_MOD_VALUE}..{MAX_MOD_VALUE}].");
 				}
@@ -355,15 +354,14 @@ internal class Program
 				{
 					if (EnsureValueInRange(sf.Value, MIN_MOD_VALUE, MAX_MOD_VALUE))
 					{
-						operation.Fear = sf.Value;
+						currentUnit.Fear = sf.Value;
 					}
 					else Console.WriteLine($"Supposed fear value {sf} is not within the range [{MIN_MOD_VALUE}..{MAX_MOD_VALUE}].");
 				}
 				break;
 			case "regen":
 				// Same yes/no rule as striding: only "0", "n" or "N" turn it off.
-				var srg = args[2] != "0" && args[2].ToLower() != "n";
-				operation.Regeneration = srg;
+				currentUnit.Regeneration = args[2] != "0" && args[2].ToLower() != "n";
 				break;
 			default:
 				Console.WriteLine("Usage: set [field] [value]");
@@ -387,7 +385,7 @@ internal class Program
 			case "short":
 			case "-s":
 				// Names are sorted so the output order does not depend on insertion order.
-				var keys = library.Keys.Select(x => x).Order().ToList();
+				var keys = library.Keys.Order().ToList();
 				foreach (var key in keys)
 				{
 					Console.WriteLine(key);
@@ -397,7 +395,7 @@ internal class Program
 			case "-a":
 			case "long":
 			case "-l":
-				var keys2 = library.Keys.Select(x => x).Order().ToList();
+				var keys2 = library.Keys.Order().ToList();
 				foreach (var key in keys2)
 				{
 					Console.WriteLine(library[key].ToString());
@@ -406,7 +404,7 @@ internal class Program
 			}
 			else
 			{
-				Console.WriteLine(operation);
+				Console.WriteLine(currentUnit);
 			}
 			break;
 		case "attack":
@@ -420,7 +418,7 @@ internal class Program
 			case "add":
 				if (args.Length == 3)
 				{
-					operation.AddAttack(new Attack(args[2]));
+					currentUnit.AddAttack(new Attack(args[2]));
 				}
 				else if (args.Length == 7)
 				{
@@ -434,7 +432,7 @@ internal class Program
 					// against the die range.
 					if (addClass != null && addRange != null && addShots != null && addAccuracy != null && EnsureValueInRange(addAccuracy.Value, MIN_DIE_VALUE, MAX_DIE_VALUE))
 					{
-						operation.AddAttack(new Attack(args[2], addClass.Value, addShots.Value, addRange.Value, addAccuracy.Value));
+						currentUnit.AddAttack(new Attack(args[2], addClass.Value, addShots.Value, addRange.Value, addAccuracy.Value));
 					}
 					else
 					{
@@ -450,7 +448,7 @@ internal class Program
 				if (args.Length == 3)
 				{
 					// The attack passed here is freshly built and carries only the typed name.
-					operation.RemoveAttack(new Attack(args[2]));
+					currentUnit.RemoveAttack(new Attack(args[2]));
 				}
 				else
 				{
@@ -463,7 +461,7 @@ internal class Program
 					var attackName = args[2];
 					// targetVar is the value token; args[3] picks the field to change.
 					var targetVar = args[4];
-					var atk = operation.GetAttack(attackName);
+					var atk = currentUnit.GetAttack(attackName);
 					if (atk != null)
 					{
 						// Value copies the attack out of the nullable, so every edit below reaches
@@ -474,9 +472,9 @@ internal class Program
 						case "name":
 							// Remove the attack under its old name before renaming, then add it
 							// back under the new one.
-							operation.RemoveAttack(atk2);
+							currentUnit.RemoveAttack(atk2);
 							atk2.Name = targetVar;
-							operation.AddAttack(atk2);
+							currentUnit.AddAttack(atk2);
 							break;
 						case "class":
 						case "cls":
@@ -484,7 +482,7 @@ internal class Program
 							if (newClass != null)
 							{
 								atk2.WeaponClass = newClass.Value;
-								operation.SetAttack(atk2);
+								currentUnit.SetAttack(atk2);
 							}
 							break;
 						case "shots":
@@ -493,7 +491,7 @@ internal class Program
 							if (shots != null)
 							{
 								atk2.Shots = shots.Value;
-								operation.SetAttack(atk2);
+								currentUnit.SetAttack(atk2);
 							}
 							break;
 						case "range":
@@ -502,7 +500,7 @@ internal class Program
 							if (range != null)
 							{
 								atk2.Range = range.Value;
-								operation.SetAttack(atk2);
+								currentUnit.SetAttack(atk2);
 							}
 							break;
 						case "stealth":
@@ -515,7 +513,7 @@ internal class Program
 								if (EnsureValueInRange(accuracy.Value, MIN_DIE_VALUE, MAX_DIE_VALUE))
 								{
 									atk2.Accuracy = accuracy.Value;
-									operation.SetAttack(atk2);
+									currentUnit.SetAttack(atk2);
 								}
 								else
 								{
@@ -531,7 +529,7 @@ internal class Program
 								if (EnsureValueInRange(pen.Value, MIN_MOD_VALUE, MAX_MOD_VALUE))
 								{
 									atk2.Penetration = pen.Value;
-									operation.SetAttack(atk2);
+									currentUnit.SetAttack(atk2);
 								}
 								else
 								{
@@ -547,7 +545,7 @@ internal class Program
 								if (EnsureValueInRange(dmg.Value, 1, 999))
 								{
 									atk2.Deadly = dmg.Value;
-									operation.SetAttack(atk2);
+									currentUnit.SetAttack(atk2);
 								}
 								else
 								{
@@ -563,7 +561,7 @@ internal class Program
 								if (EnsureValueInRange(bls.Value, 1, 999))
 								{
 									atk2.Blast = bls.Value;
-									operation.SetAttack(atk2);
+									currentUnit.SetAttack(atk2);
 								}
 								else
 								{
@@ -575,18 +573,14 @@ internal class Program
 						case "snp":
 						case "precision":
 						case "prc":
-							// The yes/no rule here reads args[4], which is the same value as
-							// targetVar.
-							var snp = args[4] != "0" && args[4].ToLower() != "n";
-							atk2.Sniper = snp;
-							operation.SetAttack(atk2);
+							atk2.Sniper = targetVar != "0" && targetVar.ToLower() != "n";
+							currentUnit.SetAttack(atk2);
 							break;
 						case "medkit":
 						case "med":
 						case "heal":
-							var med = args[4] != "0" && args[4].ToLower() != "n";
-							atk2.Medkit = med;
-							operation.SetAttack(atk2);
+							atk2.Medkit = targetVar != "0" && targetVar.ToLower() != "n";
+							currentUnit.SetAttack(atk2);
 							break;
 						default:
 							Console.WriteLine("Usage: attack set [name] [field] [value]. See 'help attack set'");
@@ -660,7 +654,7 @@ internal class Program
 	{
 		// The starting unit is given one default attack, so attack commands have something to act
 		// on at once.
-		operation.AddAttack(new Attack("Pistol"));
+		currentUnit.AddAttack(new Attack("Pistol"));
 		Console.WriteLine(
 			"Hello, World!\n" +
 			"Warlite Unit Creator v1.5.0"
