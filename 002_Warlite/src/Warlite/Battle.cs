@@ -67,7 +67,6 @@ public static class Battle
         var rand = new Random(seed);
         var leftCondition = new UnitHealth(leftStats);
         var rightCondition = new UnitHealth(rightStats);
-        var isLeftTurn = true;
         // A unit that starts with zero models skips the loop, so the duel goes to whichever side
         // still has models, with right winning when both are empty.
         var isMoreRounds =leftCondition.models > 0 && rightCondition.models > 0;
@@ -77,7 +76,6 @@ public static class Battle
             rightCondition = SimulationTurn(leftStats, ref leftCondition, rightStats, rightCondition, rand);
             leftCondition = SimulationTurn(rightStats, ref rightCondition, leftStats, leftCondition, rand);
             isMoreRounds = leftCondition.models > 0 && rightCondition.models > 0;
-            isLeftTurn = !isLeftTurn;
             numberOfTurns++;
             if (isMoreRounds && numberOfTurns >= 5)
                 return SimulationResult.Draw;
@@ -104,11 +102,11 @@ public static class Battle
         defenderCondition = AssignWounds(wounds, attack.Deadly, defenderStats, defenderCondition);
         // Half of the full starting health pool, rounded down; for example 5 models with 3 health
         // gives 15 / 2 = 7.
-        var defendersFallenBelowHalfStrength = defenderStats.Models * defenderStats.Health / 2;
-        var defenderPointsTotal = defenderCondition.models * defenderStats.Health - defenderCondition.wounds;
+        var defenderHalfHealth = defenderStats.Models * defenderStats.Health / 2;
+        var defenderHealthLeft = defenderCondition.models * defenderStats.Health - defenderCondition.wounds;
         // Morale is tested only when at least one hit landed and the remaining health is at or
         // below half, so an attack that misses never causes a test.
-        if (hits > 0 && defenderPointsTotal <= defendersFallenBelowHalfStrength)
+        if (hits > 0 && defenderHealthLeft <= defenderHalfHealth)
         {
             defenderCondition = MoraleCheck(attackerStats, defenderStats, defenderCondition, rand);
         }

@@ -200,8 +200,7 @@ public struct Unit
                 var primary = attacks[0].EvaluatePrimary();
                 attacks.RemoveAt(0);
                 var add = attacks.Sum(x => x.Evaluate()) / 2;
-                var total = primary + add;
-                return total;
+                return primary + add;
             }
             return 1;
         }
@@ -217,8 +216,7 @@ public struct Unit
                 var primary = attacks[0].EvaluatePower();
                 attacks.RemoveAt(0);
                 var add = attacks.Sum(x => x.EvaluatePower()) / 2;
-                var total = primary + add;
-                return total;
+                return primary + add;
             }
             return 1;
         }
@@ -292,20 +290,19 @@ public struct Unit
             var ms = MovementScore();
             // Combines the geometric mean of defense and offense with mobility scaled by their
             // sum.
-            var def = Math.Sqrt(vh * os) * 7 + (vh + os) * ms;
-            return def;
+            return Math.Sqrt(vh * os) * 7 + (vh + os) * ms;
         }
 
         public double OffenseScore()
         {
-            var ttf = Models * .75 + (.25);
-            return ttf * (WeaponScore() + MagicScore());
+            var modelFactor = Models * .75 + .25;
+            return modelFactor * (WeaponScore() + MagicScore());
         }
 
         public double PowerRating()
         {
-            var ttf = Models * .5 + (.5);
-            return ttf * WeaponPowerScore() + MagicScore();
+            var modelFactor = Models * .5 + .5;
+            return modelFactor * WeaponPowerScore() + MagicScore();
         }
 
         public double RangeRating()
@@ -325,23 +322,23 @@ public struct Unit
 	        var power = "";
 	        var labels = new List<string>();
 	        if(FrontArmor != 0)
-		        labels.Add(("+" + FrontArmor) + " front armor");
+		        labels.Add("+" + FrontArmor + " front armor");
 	        if(SideArmor != 0)
-		        labels.Add(("+" + SideArmor) + " side armor");
+		        labels.Add("+" + SideArmor + " side armor");
 	        if(Stealth != 0)
-		        labels.Add((Stealth) + " stealth");
+		        labels.Add(Stealth + " stealth");
 	        if(Parry != 0)
-		        labels.Add((Parry) + " parry");
+		        labels.Add(Parry + " parry");
 	        if(Regeneration)
-		        labels.Add(("regen"));
+		        labels.Add("regen");
 	        if(Striding)
-		        labels.Add(("striding"));
+		        labels.Add("striding");
 	        if(Transport != 0)
-		        labels.Add((Transport) + " transport");
+		        labels.Add(Transport + " transport");
 	        if (Fear != 0) 
-		        labels.Add((Fear) + " fear");
+		        labels.Add(Fear + " fear");
 	        if(Magic != -1)
-		        labels.Add(("+" + Magic) + " magic");
+		        labels.Add("+" + Magic + " magic");
             
 	        if (labels.Count > 0)
 	        {
@@ -364,7 +361,7 @@ public struct Unit
 	        if (weapons.Length == 0)
 		        weapons.Append("\n\tMelee (M1) 6+");
 	        
-	        var unitString = $"({((int)Evaluate())}) {Name} [{Models}] ({Health} hp, {Move}\" {MovementClassString(MoveType)}) {Defense}+/{Morale}+{power}{weapons}";
+	        var unitString = $"({(int)Evaluate()}) {Name} [{Models}] ({Health} hp, {Move}\" {MovementClassString(MoveType)}) {Defense}+/{Morale}+{power}{weapons}";
 	        return unitString;
         }
 
