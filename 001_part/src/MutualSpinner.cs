@@ -1,5 +1,4 @@
 using Godot;
-using Warlite;
 
 public partial class MutualSpinner : SpinBox
 {

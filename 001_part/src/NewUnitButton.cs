@@ -130,7 +130,7 @@ public partial class NewUnitButton : Button
 		int cost = 0;
 		foreach (var unit in unitTypes)
 		{
-			units += (int)unit.UnitCount();
+			units += unit.UnitCount();
 			cost += unit.TotalCost();
 		}
 		// For example "12 units @ 240 pts".

@@ -66,12 +66,12 @@ public partial class PointDistributor : PanelContainer
 		var difference = max - min;
 		// Fills count up from min, or down from max when inverted. With min 1, max 6 and value 4,
 		// 5 slots show, with 3 filled, or 2 if inverted.
-		var adjV = inverted ? max - Value : Value - min;
+		var filled = inverted ? max - Value : Value - min;
 		// fills must be at least as long as slots.
 		for (int i = 0; i < slots.Length; i++)
 		{
 			slots[i].Visible = i < difference;
-			fills[i].Visible = i < adjV;
+			fills[i].Visible = i < filled;
 		}
 		label.Text = $"{prefix}{Value}{suffix}";
 	}

@@ -41,9 +41,9 @@ public partial class UnitSummaryUI : PanelContainer
 		// must stay a plain integer string.
 		int cost = (int)unit.Evaluate();
 		// Per-model cost is the truncated cost over Models, e.g. 25 / 4 = 6.25.
-		perModelUI.Text = Math.Round((double)cost / (double)unit.Models, 2).ToString();
+		perModelUI.Text = Math.Round((double)cost / unit.Models, 2).ToString();
 		costUI.Text = cost.ToString();
-		nameUI.Text = (unit.Name);
+		nameUI.Text = unit.Name;
 	}
 	public int UnitCount()
 	{

@@ -155,13 +155,13 @@ public partial class UnitUI : PanelContainer
     public Unit GenerateUnit()
     {
         // Magic stays -1 when the checkbox is off, the value InjectUI reads as having no magic.
-        int defense = 0, parry = 0, magic = -1;
+        int stealth = 0, parry = 0, magic = -1;
 
-        // Any selection other than index 1 feeds the boost power into the defense argument,
+        // Any selection other than index 1 feeds the boost power into the stealth argument,
         // matching how InjectUI chooses the option.
         if (defenseBoostTypeUI.Selected != 1)
         {
-            defense = defenseBoostPowerUI.Value;
+            stealth = defenseBoostPowerUI.Value;
         }
         else
         {
@@ -174,7 +174,7 @@ public partial class UnitUI : PanelContainer
         }
 
         Unit unit = new Unit(nameUI.Text, (int)modelsUI.Value, (int)healthUI.Value, (int)moveUI.Value, armorUI.Value,
-                             moraleUI.Value, (MoveClass)moveTypeUI.Selected, stridingUI.ButtonPressed, defense, parry,
+                             moraleUI.Value, (MoveClass)moveTypeUI.Selected, stridingUI.ButtonPressed, stealth, parry,
                              (int)transportUI.Value, fearUI.Value, magic, regenerationUI.ButtonPressed,
                              frontArmorUI.Value, sideArmorUI.Value);
 
@@ -209,7 +209,7 @@ public partial class UnitUI : PanelContainer
     void AddAttackUI(Attack attack)
     {
         var newWeapon = weaponUI.Instantiate<WeaponUI>();
-        newWeapon.nameUI.TextChanged += x => { Unit u = GenerateUnit(); ShowCost(u); };
+        newWeapon.nameUI.TextChanged += x => ShowCost(GenerateUnit());
         weaponUIs.Add(newWeapon);
         weaponUIParent.AddChild(newWeapon);
         // The panel is rebuilt only after removal, so the deleted weapon is no longer counted in
