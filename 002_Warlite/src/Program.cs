@@ -224,7 +224,6 @@ internal class Program
 				try
 				{
 					var importText = File.ReadAllText(args[1] + ".json");
-					var importOptions = new JsonSerializerOptions { WriteIndented = true };
 					// Deserialize returns null when the file holds the JSON literal null. Any other
 					// valid library replaces the current one outright; the two are not merged.
 					var libraryNew = JsonSerializer.Deserialize<Dictionary<string, Unit>>(importText);
